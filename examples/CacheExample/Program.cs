@@ -7,7 +7,6 @@ using CYDAVIK.CacheServices.V1.Payloads;
 
 namespace CYDAVIK.CacheServices.V1.Examples
 {
-    /// <summary>The host: persistent data in the folder given first, and System.IO.Path.</summary>
     public class Program : IApplication, IPathIO
     {
         public string persistentDataPath { get; private set; }

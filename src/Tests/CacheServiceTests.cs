@@ -68,7 +68,7 @@ namespace CYDAVIK.CacheServices.V1.Tests
             byte[] read = null;
 
             service.StoreOnDisk(cacheFile, new byte[] { 1, 2, 3 });
-            service.ReadFromDisk(service.GetCacheFile("images/a.png")).Then(data => read = data);
+            service.ReadFromDisk(new CacheFile { CacheKey = "images/a.png" }).Then(data => read = data);
 
             Assert.Equal(new byte[] { 1, 2, 3 }, read);
             Assert.Equal(new object[] { 3, 1, Path.Combine(persistentDataPath, "cache", "images/a.png") }, new object[] { cacheFile.Size, cacheFile.AccessCount, cacheFile.FilePath });
@@ -158,9 +158,10 @@ namespace CYDAVIK.CacheServices.V1.Tests
             service.ClearAllCachePriority(1);
             Assert.Equal(new[] { "locked", "two" }, Keys(service));
 
+            service.Save();
             service.ClearAllCache();
             Assert.Equal(new[] { "locked" }, Keys(service));
-            Assert.Equal(new[] { locked.FilePath }, Directory.GetFiles(Path.Combine(persistentDataPath, "cache")));
+            Assert.Equal(new[] { "locked", "manifest.xml" }, Directory.GetFiles(Path.Combine(persistentDataPath, "cache")).Select(Path.GetFileName).Order());
         }
     }
 }

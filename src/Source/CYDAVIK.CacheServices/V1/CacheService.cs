@@ -112,6 +112,7 @@ namespace CYDAVIK.CacheServices.V1
             }
 
             var data = File.ReadAllBytes(path);
+            cacheFile = GetCacheFile(cacheFile.CacheKey);
             cacheFile.AccessCount++;
             RaiseCacheEvent(CacheEventType.ReadFromDisk, cacheFile, data.Length);
             promise.Resolve(data);
@@ -162,7 +163,7 @@ namespace CYDAVIK.CacheServices.V1
 
         public void ClearAllCache()
         {
-            var keptPaths = CacheManifest.Files.Where(file => file.GetIsLocked()).Select(GetFullCacheFilePath).Select(Path.GetFullPath).ToList();
+            var keptPaths = CacheManifest.Files.Where(file => file.GetIsLocked()).Select(GetFullCacheFilePath).Append(ManifestPath).Select(Path.GetFullPath).ToList();
             foreach (var path in Directory.GetFiles(CacheFolder, "*", SearchOption.AllDirectories).Where(path => !keptPaths.Contains(Path.GetFullPath(path))))
             {
                 File.Delete(path);
